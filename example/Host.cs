@@ -1,6 +1,7 @@
 // Example host, the stand-in for SharePoint's web server: activates the feature, then serves the site with ASP.NET.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Web;
@@ -54,6 +55,7 @@ namespace PeopleSearchPivot.Example
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
             listener.Start();
+            Console.WriteLine("Listening on {0}", listener.Prefixes.First());
             while (true)
             {
                 HttpListenerContext context = listener.GetContext();
@@ -92,11 +94,6 @@ namespace PeopleSearchPivot.Example
             return Path.Combine(HttpRuntime.AppDomainAppPath, this.GetUriPath().TrimStart('/'));
         }
 
-        public override string GetKnownRequestHeader(int index)
-        {
-            return this.context.Request.Headers[HttpWorkerRequest.GetKnownRequestHeaderName(index)];
-        }
-
         public override int GetLocalPort()
         {
             return this.context.Request.Url.Port;
@@ -109,12 +106,7 @@ namespace PeopleSearchPivot.Example
 
         public override void SendKnownResponseHeader(int index, string value)
         {
-            this.SendUnknownResponseHeader(HttpWorkerRequest.GetKnownResponseHeaderName(index), value);
-        }
-
-        public override void SendUnknownResponseHeader(string name, string value)
-        {
-            this.context.Response.AddHeader(name, value);
+            this.context.Response.AddHeader(HttpWorkerRequest.GetKnownResponseHeaderName(index), value);
         }
 
         public override void SendResponseFromMemory(byte[] data, int length)

@@ -44,22 +44,21 @@ namespace PivotServerTools
             this.Items = items;
         }
 
-        public string Name { get; private set; }
+        public string Name { get; }
 
-        public XElement FacetCategories { get; private set; }
+        public XElement FacetCategories { get; }
 
-        public XElement Items { get; private set; }
+        public XElement Items { get; }
     }
 
     public static class PivotHttpHandlers
     {
         private const int TileSize = 256;
-        private static readonly XNamespace Cxml = "http://schemas.microsoft.com/collection/metadata/2009";
-        private static readonly XNamespace DeepZoom = "http://schemas.microsoft.com/deepzoom/2008";
+        private const string DeepZoom = "http://schemas.microsoft.com/deepzoom/2008";
 
         public static void ServeCxml(HttpContext context)
         {
-            Collection collection = PivotHttpHandlers.MakeCollection(context, @"([^/]+)\.cxml$").Item1;
+            Collection collection = PivotHttpHandlers.MakeCollection(Regex.Match(context.Request.Path, @"([^/]+)\.cxml$"));
             int n = 0;
             foreach (XElement item in collection.Items.Elements())
             {
@@ -67,31 +66,32 @@ namespace PivotServerTools
                 item.SetAttributeValue("Img", "#" + n++);
             }
             collection.Items.SetAttributeValue("ImgBase", collection.Name + ".dzc");
-            PivotHttpHandlers.WriteXml(context, new XElement(PivotHttpHandlers.Cxml + "Collection", new XAttribute("Name", collection.Name), new XAttribute("SchemaVersion", "1.0"), collection.FacetCategories, collection.Items));
+            XElement cxml = new XElement(collection.Items.Name.Namespace + "Collection", new XAttribute("Name", collection.Name), new XAttribute("SchemaVersion", "1.0"), collection.FacetCategories, collection.Items);
+            PivotHttpHandlers.WriteXml(context, cxml.ToString());
         }
 
         public static void ServeDzc(HttpContext context)
         {
-            Collection collection = PivotHttpHandlers.MakeCollection(context, @"([^/]+)\.dzc$").Item1;
-            XElement items = new XElement(PivotHttpHandlers.DeepZoom + "Items");
+            Collection collection = PivotHttpHandlers.MakeCollection(Regex.Match(context.Request.Path, @"([^/]+)\.dzc$"));
+            string items = string.Empty;
             for (int n = 0; n < collection.Items.Elements().Count(); n++)
             {
-                items.Add(new XElement(PivotHttpHandlers.DeepZoom + "I", new XAttribute("Id", n), new XAttribute("N", n), new XAttribute("Source", string.Format("{0}/dzi/{1}.dzi", collection.Name, n)), PivotHttpHandlers.SizeOf(PivotHttpHandlers.LoadPicture(context, collection, n))));
+                items += string.Format("<I Id=\"{0}\" N=\"{0}\" Source=\"{1}/dzi/{0}.dzi\">{2}</I>", n, collection.Name, PivotHttpHandlers.SizeOf(PivotHttpHandlers.LoadPicture(context, collection, n)));
             }
-            PivotHttpHandlers.WriteXml(context, new XElement(PivotHttpHandlers.DeepZoom + "Collection", new XAttribute("MaxLevel", 8), new XAttribute("TileSize", PivotHttpHandlers.TileSize), new XAttribute("Format", "jpg"), items));
+            PivotHttpHandlers.WriteXml(context, string.Format("<Collection MaxLevel=\"8\" TileSize=\"{0}\" Format=\"jpg\" xmlns=\"{1}\"><Items>{2}</Items></Collection>", PivotHttpHandlers.TileSize, PivotHttpHandlers.DeepZoom, items));
         }
 
         public static void ServeDzi(HttpContext context)
         {
-            Tuple<Collection, Match> found = PivotHttpHandlers.MakeCollection(context, @"([^/]+)/dzi/(\d+)\.dzi$");
-            Image picture = PivotHttpHandlers.LoadPicture(context, found.Item1, int.Parse(found.Item2.Groups[2].Value));
-            PivotHttpHandlers.WriteXml(context, new XElement(PivotHttpHandlers.DeepZoom + "Image", new XAttribute("TileSize", PivotHttpHandlers.TileSize), new XAttribute("Overlap", 0), new XAttribute("Format", "jpg"), PivotHttpHandlers.SizeOf(picture)));
+            Match match = Regex.Match(context.Request.Path, @"([^/]+)/dzi/(\d+)\.dzi$");
+            Image picture = PivotHttpHandlers.LoadPicture(context, PivotHttpHandlers.MakeCollection(match), int.Parse(match.Groups[2].Value));
+            PivotHttpHandlers.WriteXml(context, string.Format("<Image TileSize=\"{0}\" Overlap=\"0\" Format=\"jpg\" xmlns=\"{1}\">{2}</Image>", PivotHttpHandlers.TileSize, PivotHttpHandlers.DeepZoom, PivotHttpHandlers.SizeOf(picture)));
         }
 
         public static void ServeDeepZoomImage(HttpContext context)
         {
-            Tuple<Collection, Match> found = PivotHttpHandlers.MakeCollection(context, @"([^/]+)/dzi/(\d+)_files/(\d+)/(\d+)_(\d+)\.jpg$");
-            Image picture = PivotHttpHandlers.LoadPicture(context, found.Item1, int.Parse(found.Item2.Groups[2].Value));
+            Match match = Regex.Match(context.Request.Path, @"([^/]+)/dzi/(\d+)_files/(\d+)/(\d+)_(\d+)\.jpg$");
+            Image picture = PivotHttpHandlers.LoadPicture(context, PivotHttpHandlers.MakeCollection(match), int.Parse(match.Groups[2].Value));
 
             // The highest level shows the picture at full size, each level below at half the one above.
             int maxLevel = 0;
@@ -99,11 +99,11 @@ namespace PivotServerTools
             {
                 maxLevel++;
             }
-            double scale = Math.Pow(2, int.Parse(found.Item2.Groups[3].Value) - maxLevel);
+            double scale = Math.Pow(2, int.Parse(match.Groups[3].Value) - maxLevel);
             int width = (int)Math.Ceiling(picture.Width * scale);
             int height = (int)Math.Ceiling(picture.Height * scale);
-            int left = int.Parse(found.Item2.Groups[4].Value) * PivotHttpHandlers.TileSize;
-            int top = int.Parse(found.Item2.Groups[5].Value) * PivotHttpHandlers.TileSize;
+            int left = int.Parse(match.Groups[4].Value) * PivotHttpHandlers.TileSize;
+            int top = int.Parse(match.Groups[5].Value) * PivotHttpHandlers.TileSize;
             Bitmap tile = new Bitmap(Math.Min(PivotHttpHandlers.TileSize, width - left), Math.Min(PivotHttpHandlers.TileSize, height - top));
             using (Graphics graphics = Graphics.FromImage(tile))
             {
@@ -114,14 +114,15 @@ namespace PivotServerTools
 
         public static void ServeImageTile(HttpContext context)
         {
-            Tuple<Collection, Match> found = PivotHttpHandlers.MakeCollection(context, @"([^/]+)_files/(\d+)/(\d+)_(\d+)\.jpg$");
-            int cell = 1 << int.Parse(found.Item2.Groups[2].Value);
-            int left = int.Parse(found.Item2.Groups[3].Value) * PivotHttpHandlers.TileSize;
-            int top = int.Parse(found.Item2.Groups[4].Value) * PivotHttpHandlers.TileSize;
+            Match match = Regex.Match(context.Request.Path, @"([^/]+)_files/(\d+)/(\d+)_(\d+)\.jpg$");
+            Collection collection = PivotHttpHandlers.MakeCollection(match);
+            int cell = 1 << int.Parse(match.Groups[2].Value);
+            int left = int.Parse(match.Groups[3].Value) * PivotHttpHandlers.TileSize;
+            int top = int.Parse(match.Groups[4].Value) * PivotHttpHandlers.TileSize;
             Bitmap tile = new Bitmap(PivotHttpHandlers.TileSize, PivotHttpHandlers.TileSize);
             using (Graphics graphics = Graphics.FromImage(tile))
             {
-                for (int n = 0; n < found.Item1.Items.Elements().Count(); n++)
+                for (int n = 0; n < collection.Items.Elements().Count(); n++)
                 {
                     // Morton order: x from the even bits of n, y from the odd bits.
                     int x = 0;
@@ -134,7 +135,7 @@ namespace PivotServerTools
                     Rectangle place = new Rectangle(x * cell - left, y * cell - top, cell, cell);
                     if (place.IntersectsWith(new Rectangle(0, 0, PivotHttpHandlers.TileSize, PivotHttpHandlers.TileSize)))
                     {
-                        Image picture = PivotHttpHandlers.LoadPicture(context, found.Item1, n);
+                        Image picture = PivotHttpHandlers.LoadPicture(context, collection, n);
                         float scale = (float)cell / Math.Max(picture.Width, picture.Height);
                         graphics.DrawImage(picture, place.X, place.Y, picture.Width * scale, picture.Height * scale);
                     }
@@ -144,9 +145,8 @@ namespace PivotServerTools
         }
 
         // Finds the factory named in the URL among the loaded assemblies and makes its collection.
-        private static Tuple<Collection, Match> MakeCollection(HttpContext context, string pattern)
+        private static Collection MakeCollection(Match match)
         {
-            Match match = Regex.Match(context.Request.Path, pattern);
             foreach (Type type in AppDomain.CurrentDomain.GetAssemblies().SelectMany(assembly => assembly.GetTypes()))
             {
                 if (type.IsSubclassOf(typeof(CollectionFactoryBase)) && !type.IsAbstract)
@@ -155,7 +155,7 @@ namespace PivotServerTools
                     if (factory.Name == match.Groups[1].Value)
                     {
                         factory.EnsureSettings();
-                        return Tuple.Create(factory.MakeCollection(), match);
+                        return factory.MakeCollection();
                     }
                 }
             }
@@ -175,15 +175,15 @@ namespace PivotServerTools
             }
         }
 
-        private static XElement SizeOf(Image picture)
+        private static string SizeOf(Image picture)
         {
-            return new XElement(PivotHttpHandlers.DeepZoom + "Size", new XAttribute("Width", picture.Width), new XAttribute("Height", picture.Height));
+            return string.Format("<Size Width=\"{0}\" Height=\"{1}\"/>", picture.Width, picture.Height);
         }
 
-        private static void WriteXml(HttpContext context, XElement document)
+        private static void WriteXml(HttpContext context, string document)
         {
             context.Response.ContentType = "text/xml";
-            context.Response.Write(document.ToString());
+            context.Response.Write(document);
         }
 
         private static void WriteJpeg(HttpContext context, Bitmap tile)

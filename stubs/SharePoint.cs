@@ -40,15 +40,9 @@ namespace Microsoft.SharePoint
             get { return new SPContext(); }
         }
 
-        public SPSite Site
-        {
-            get { return new SPSite(); }
-        }
+        public SPSite Site { get; } = new SPSite();
 
-        public SPWeb Web
-        {
-            get { return new SPWeb(HttpContext.Current.Request); }
-        }
+        public SPWeb Web { get; } = new SPWeb();
     }
 
     public class SPSite
@@ -57,32 +51,15 @@ namespace Microsoft.SharePoint
 
     public class SPWeb
     {
-        public SPWeb(HttpRequest request)
-        {
-            this.Url = request.Url.GetLeftPart(UriPartial.Authority) + request.ApplicationPath.TrimEnd('/');
-        }
+        public string Url { get; } = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/');
 
-        public string Url { get; private set; }
-
-        public Dictionary<string, SPList> Lists
-        {
-            get
-            {
-                Dictionary<string, SPList> lists = new Dictionary<string, SPList>();
-                foreach (string folder in Directory.GetDirectories(HttpRuntime.AppDomainAppPath))
-                {
-                    lists.Add(Path.GetFileName(folder), new SPList(folder));
-                }
-                return lists;
-            }
-        }
+        public Dictionary<string, SPList> Lists { get; } = Directory.GetDirectories(HttpRuntime.AppDomainAppPath).ToDictionary(folder => Path.GetFileName(folder), folder => new SPList(folder));
     }
 
     public class SPList
     {
         public SPList(string folder)
         {
-            this.Items = new List<SPListItem>();
             foreach (string file in Directory.GetFiles(folder).OrderBy(file => file))
             {
                 SPListItem item = new SPListItem();
@@ -92,7 +69,7 @@ namespace Microsoft.SharePoint
             }
         }
 
-        public List<SPListItem> Items { get; private set; }
+        public List<SPListItem> Items { get; } = new List<SPListItem>();
     }
 
     public class SPListItem
@@ -107,15 +84,9 @@ namespace Microsoft.SharePoint.Administration
 {
     public class SPWebApplication
     {
-        public SPWebApplication()
-        {
-            this.WebConfigModifications = new Collection<SPWebConfigModification>();
-            this.Farm = new SPFarm();
-        }
+        public Collection<SPWebConfigModification> WebConfigModifications { get; } = new Collection<SPWebConfigModification>();
 
-        public Collection<SPWebConfigModification> WebConfigModifications { get; private set; }
-
-        public SPFarm Farm { get; private set; }
+        public SPFarm Farm { get; } = new SPFarm();
 
         public void Update()
         {
@@ -124,12 +95,7 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPFarm
     {
-        public SPFarm()
-        {
-            this.Services = new SPServiceCollection();
-        }
-
-        public SPServiceCollection Services { get; private set; }
+        public SPServiceCollection Services { get; } = new SPServiceCollection();
     }
 
     public class SPServiceCollection
@@ -216,7 +182,6 @@ namespace Microsoft.Office.Server.Search.Query
     {
     }
 
-    // Searches App_Data/people.xml: a row is found when each term occurs in one of its values.
     public class KeywordQuery
     {
         public KeywordQuery(SPSite site)

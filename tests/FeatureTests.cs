@@ -1,4 +1,5 @@
 // Tests of the feature that registers the handlers in a web application.
+using System;
 using System.Linq;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
@@ -20,14 +21,15 @@ namespace PeopleSearchPivot.Tests
 
             receiver.FeatureActivated(properties);
 
-            string[] handlers = webApp.WebConfigModifications.Where(m => m.Path == "configuration/system.webServer/handlers").Select(m => m.Value).ToArray();
+            string[] handlers = webApp.WebConfigModifications.Where(m => m.Path.EndsWith("handlers")).Select(m => m.Value).ToArray();
+            string[] paths = { "*.cxml", "*.dzc", "*.dzi", "*/dzi/*_files/*/*_*.jpg", "*_files/*/*_*.jpg" };
+            Type[] types = { typeof(CxmlHandler), typeof(DzcHandler), typeof(DziHandler), typeof(DeepZoomImageHandler), typeof(ImageTileHandler) };
             Assert.Equal(5, handlers.Length);
-            Assert.Contains(string.Format("path=\"*.cxml\" type=\"{0}\"", typeof(CxmlHandler).AssemblyQualifiedName), handlers[0]);
-            Assert.Contains(string.Format("path=\"*.dzc\" type=\"{0}\"", typeof(DzcHandler).AssemblyQualifiedName), handlers[1]);
-            Assert.Contains(string.Format("path=\"*.dzi\" type=\"{0}\"", typeof(DziHandler).AssemblyQualifiedName), handlers[2]);
-            Assert.Contains(string.Format("path=\"*/dzi/*_files/*/*_*.jpg\" type=\"{0}\"", typeof(DeepZoomImageHandler).AssemblyQualifiedName), handlers[3]);
-            Assert.Contains(string.Format("path=\"*_files/*/*_*.jpg\" type=\"{0}\"", typeof(ImageTileHandler).AssemblyQualifiedName), handlers[4]);
-            Assert.Equal(new string[] { ".cxml", ".dzc", ".dzi" }, webApp.WebConfigModifications.Where(m => m.Path == "configuration/system.webServer/staticContent").Select(m => m.Name.Split('\'')[1]));
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.Contains(string.Format("path=\"{0}\" type=\"{1}\"", paths[i], types[i].AssemblyQualifiedName), handlers[i]);
+            }
+            Assert.Equal(new string[] { ".cxml", ".dzc", ".dzi" }, webApp.WebConfigModifications.Where(m => m.Path.EndsWith("staticContent")).Select(m => m.Name.Split('\'')[1]));
 
             receiver.FeatureDeactivating(properties);
 

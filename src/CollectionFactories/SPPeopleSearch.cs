@@ -14,29 +14,17 @@ namespace PeopleSearchPivot.CollectionFactories
     {
         // One Item a person; Img falls back to the DefaultImage parameter.
         private const string PeopleXslt = @"<xsl:stylesheet version=""1.0"" xmlns:xsl=""http://www.w3.org/1999/XSL/Transform"" xmlns=""http://schemas.microsoft.com/collection/metadata/2009"">
-  <xsl:param name=""DefaultImage""/>
-  <xsl:template match=""/"">
-    <Items>
-      <xsl:for-each select=""*/*"">
-        <Item Name=""{PreferredName}"" Href=""{Path}"" Img=""{PictureURL}"">
-          <xsl:if test=""not(string(PictureURL))"">
-            <xsl:attribute name=""Img""><xsl:value-of select=""$DefaultImage""/></xsl:attribute>
-          </xsl:if>
-          <Description><xsl:value-of select=""JobTitle""/></Description>
-          <Facets>
-            <Facet Name=""Department""><String Value=""{Department}""/></Facet>
-            <Facet Name=""Job Title""><String Value=""{JobTitle}""/></Facet>
-          </Facets>
-        </Item>
-      </xsl:for-each>
-    </Items>
-  </xsl:template>
+<xsl:param name=""DefaultImage""/>
+<xsl:template match=""/""><Items><xsl:for-each select=""*/*"">
+<Item Name=""{PreferredName}"" Href=""{Path}"" Img=""{PictureURL}"">
+<xsl:if test=""not(string(PictureURL))""><xsl:attribute name=""Img""><xsl:value-of select=""$DefaultImage""/></xsl:attribute></xsl:if>
+<Description><xsl:value-of select=""JobTitle""/></Description>
+<Facets><Facet Name=""Department""><String Value=""{Department}""/></Facet><Facet Name=""Job Title""><String Value=""{JobTitle}""/></Facet></Facets>
+</Item></xsl:for-each></Items></xsl:template>
 </xsl:stylesheet>";
 
         private const string PeopleFacetCategories = @"<FacetCategories xmlns=""http://schemas.microsoft.com/collection/metadata/2009"">
-  <FacetCategory Name=""Department"" Type=""String""/>
-  <FacetCategory Name=""Job Title"" Type=""String""/>
-</FacetCategories>";
+<FacetCategory Name=""Department"" Type=""String""/><FacetCategory Name=""Job Title"" Type=""String""/></FacetCategories>";
 
         public SPPeopleSearch()
         {
@@ -45,26 +33,11 @@ namespace PeopleSearchPivot.CollectionFactories
 
         public override void EnsureSettings()
         {
-            if (string.IsNullOrEmpty(SPPivotSettings.Query))
-            {
-                SPPivotSettings.Query = "*";
-            }
-            if (SPPivotSettings.MaxItems == null)
-            {
-                SPPivotSettings.MaxItems = 100;
-            }
-            if (string.IsNullOrEmpty(SPPivotSettings.DefaultImage))
-            {
-                SPPivotSettings.DefaultImage = "/_layouts/images/person.gif";
-            }
-            if (string.IsNullOrEmpty(SPPivotSettings.Xslt))
-            {
-                SPPivotSettings.Xslt = SPPeopleSearch.PeopleXslt;
-            }
-            if (string.IsNullOrEmpty(SPPivotSettings.FacetCategories))
-            {
-                SPPivotSettings.FacetCategories = SPPeopleSearch.PeopleFacetCategories;
-            }
+            SPPivotSettings.Query = SPPivotSettings.Query ?? "*";
+            SPPivotSettings.MaxItems = SPPivotSettings.MaxItems ?? 100;
+            SPPivotSettings.DefaultImage = SPPivotSettings.DefaultImage ?? "/_layouts/images/person.gif";
+            SPPivotSettings.Xslt = SPPivotSettings.Xslt ?? SPPeopleSearch.PeopleXslt;
+            SPPivotSettings.FacetCategories = SPPivotSettings.FacetCategories ?? SPPeopleSearch.PeopleFacetCategories;
         }
 
         public override Collection MakeCollection()
