@@ -1,7 +1,6 @@
 // Example host, the stand-in for SharePoint's web server: activates the feature, then serves the site with ASP.NET.
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Web;
@@ -55,7 +54,7 @@ namespace PeopleSearchPivot.Example
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
             listener.Start();
-            Console.WriteLine("Listening on {0}", listener.Prefixes.First());
+            Console.WriteLine("Listening on port {0}", port);
             while (true)
             {
                 HttpListenerContext context = listener.GetContext();

@@ -42,7 +42,7 @@ namespace Microsoft.SharePoint
 
         public SPSite Site { get; } = new SPSite();
 
-        public SPWeb Web { get; } = new SPWeb();
+        public SPWeb Web => new SPWeb();
     }
 
     public class SPSite
@@ -53,7 +53,7 @@ namespace Microsoft.SharePoint
     {
         public string Url { get; } = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + HttpRuntime.AppDomainAppVirtualPath.TrimEnd('/');
 
-        public Dictionary<string, SPList> Lists { get; } = Directory.GetDirectories(HttpRuntime.AppDomainAppPath).ToDictionary(folder => Path.GetFileName(folder), folder => new SPList(folder));
+        public Dictionary<string, SPList> Lists => Directory.GetDirectories(HttpRuntime.AppDomainAppPath).ToDictionary(folder => Path.GetFileName(folder), folder => new SPList(folder));
     }
 
     public class SPList
