@@ -2,6 +2,6 @@
 <%@ Register TagPrefix="pivot" Namespace="PeopleSearchPivot.WebParts" Assembly="PeopleSearchPivot" %>
 <html>
 <body>
-    <pivot:SearchPivotViewerWebPart runat="server" Collection="People" Query="research" MaxItems="2" />
+    <pivot:SearchPivotViewerWebPart runat="server" Query="research" MaxItems="2" />
 </body>
 </html>

@@ -8,7 +8,7 @@ namespace PeopleSearchPivot.WebParts
     {
         /// <summary>
         /// Collection file name requested by the viewer, for example Collection "Pictures" gives
-        /// "Pictures.cxml"; a null Collection gives ".cxml".
+        /// "Pictures.cxml"; any other value, as in the web part, gives "People.cxml".
         /// </summary>
         public string Cxml
         {
@@ -17,7 +17,7 @@ namespace PeopleSearchPivot.WebParts
                 // Throws InvalidCastException if this control is hosted by anything other than
                 // SearchPivotViewerWebPart.
                 SearchPivotViewerWebPart wp = (SearchPivotViewerWebPart)this.Parent;
-                string cxmlname = wp.Collection + ".cxml";
+                string cxmlname = ("Pictures".Equals(wp.Collection) ? wp.Collection : "People") + ".cxml";
 
                 return cxmlname;
             }

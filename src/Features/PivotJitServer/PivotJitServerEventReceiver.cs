@@ -34,15 +34,15 @@ namespace PeopleSearchPivot.Features.PivotJitServer
         {
             SPWebApplication webApp = properties.Feature.Parent as SPWebApplication;
 
-            // Entries are only queued here; nothing reaches web.config until
-            // ApplyWebConfigModifications runs and the web application is saved.
+            // Entries are only queued here; nothing reaches web.config until the web application
+            // is saved and ApplyWebConfigModifications runs.
             foreach (SPWebConfigModification modification in this.CreateConfigModifications())
             {
                 webApp.WebConfigModifications.Add(modification);
             }
 
-            webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
             webApp.Update();
+            webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
         }
 
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
@@ -57,8 +57,8 @@ namespace PeopleSearchPivot.Features.PivotJitServer
                 webApp.WebConfigModifications.Remove(modification);
             }
 
-            webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
             webApp.Update();
+            webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
         }
 
         /// <summary>
