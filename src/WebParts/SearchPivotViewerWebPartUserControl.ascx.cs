@@ -17,9 +17,7 @@ namespace PeopleSearchPivot.WebParts
                 // Throws InvalidCastException if this control is hosted by anything other than
                 // SearchPivotViewerWebPart.
                 SearchPivotViewerWebPart wp = (SearchPivotViewerWebPart)this.Parent;
-                string cxmlname = ("Pictures".Equals(wp.Collection) ? wp.Collection : "People") + ".cxml";
-
-                return cxmlname;
+                return ("Pictures".Equals(wp.Collection) ? wp.Collection : "People") + ".cxml";
             }
         }
 
